@@ -1,0 +1,623 @@
+using KactusDiscovery;
+using AppServerBridge.ServiceReference;
+using Midas;
+using System;
+using System.Runtime.InteropServices;
+using System.ServiceModel;
+
+namespace KNmRfoceBD
+{
+	/// <summary>
+	/// COM entry point for the desktop client. Every call goes to the channel built by
+	/// Set_Appserver, so Set_Appserver must run before any other member or the call fails on a null
+	/// channel.
+	/// </summary>
+	[ComVisible(true)]
+	[ClassInterface(ClassInterfaceType.AutoDual)]
+	[ProgId("KNmRfoceBD.KNmRfoce")]
+	[Guid("471F5D7E-B5B2-4F3C-BFAE-DB6B09E2F854")]
+	public class KNmRfoce : IKNmRfoce, IAppServer, IDisposable
+	{
+		/// <summary>
+		/// This field is replaced on every Set_Appserver and on every reconnect, and the old
+		/// channel is not closed here.
+		/// </summary>
+		private IAppServerService com;
+
+		/// <summary>
+		/// The last login input, kept so that InicializaServer can log in again after the
+		/// connection drops.
+		/// </summary>
+		private object g_data_in;
+
+		private object g_data_out;
+
+		private string g_Txterror;
+
+		private string g_valueA;
+
+		private string g_valueB;
+
+		/// <summary>
+		/// Text shown to the user when an inactivity timeout or lost connection ends a call that is
+		/// not retried.
+		/// </summary>
+		string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+		public KNmRfoce()
+		{
+		}
+
+		public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, [In][Out] ref object OwnerData)
+		{
+			try
+			{
+				// A null result is turned into DBNull so the COM caller receives a Variant it can
+				// test, not an empty reference.
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object result;
+				if (obj == null)
+				{
+					result = DBNull.Value;
+				}
+				else
+				{
+					result = obj;
+				}
+				return result;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				// Reconnection rebuilds the channel from the stored endpoint values and replays
+				// the last login input, so Set_Appserver and ProgramLogin must both have been
+				// called first. The call is then retried exactly once; a second failure escapes
+				// this catch block unwrapped.
+				this.InicializaServer();
+				object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object result;
+				if (obj2 == null)
+				{
+					result = DBNull.Value;
+				}
+				else
+				{
+					result = obj2;
+				}
+				return result;
+			}
+			catch (TimeoutException)
+			{
+				this.InicializaServer();
+				object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object result;
+				if (obj3 == null)
+				{
+					result = DBNull.Value;
+				}
+				else
+				{
+					result = obj3;
+				}
+				return result;
+			}
+			catch (Exception ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + ex2.Message);
+			}
+		}
+
+		public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, [In][Out] ref object Params, [In][Out] ref object OwnerData)
+		{
+			// A null CommandText becomes an empty string before it is sent to the service.
+			if (CommandText == null)
+			{
+				CommandText = "";
+			}
+			// A DBNull from COM is replaced by an empty string, which is then wrapped as a
+			// one-element array below.
+			if (Params is DBNull)
+			{
+				Params = "";
+			}
+			object[] array;
+			// The service needs an object array. A single value, for example 5, is sent as { 5 }.
+			if (Params is object[] && !(Params is DBNull))
+			{
+				array = (object[])Params;
+			}
+			else
+			{
+				array = new object[]
+				{
+					Params
+				};
+			}
+			object result;
+			try
+			{
+				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				// Params is cleared once the call returns, so the caller never gets the array back
+				// through this argument.
+				Params = "";
+				result = result2;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				Params = "";
+				result = result2;
+			}
+			catch (TimeoutException)
+			{
+				this.InicializaServer();
+				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				Params = "";
+				result = result2;
+			}
+			catch (Exception ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + ex2.Message);
+			}
+			return result;
+		}
+
+		public object AS_DataRequest(string ProviderName, object Data)
+		{
+			object[] array;
+			// Anything other than DBNull must already be an object array, or the cast throws
+			// before the try block and is not wrapped as a COMException.
+			if (!(Data is DBNull))
+			{
+				array = (object[])Data;
+			}
+			else
+			{
+				array = new object[]
+				{
+					""
+				};
+			}
+			object result;
+			try
+			{
+				result = this.com.AS_DataRequest(ProviderName, array);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				result = this.com.AS_DataRequest(ProviderName, array);
+			}
+			catch (TimeoutException ex2)
+			{
+				// Timeouts are not retried here. The caller gets the type name followed by the
+				// inactivity message instead.
+				throw new COMException(ex2.GetType().FullName + this.Message);
+			}
+			catch (Exception ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + ex3.Message);
+			}
+			return result;
+		}
+
+		public object AS_GetProviderNames()
+		{
+			object result;
+			try
+			{
+				result = this.com.AS_GetProviderNames();
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				result = this.com.AS_GetProviderNames();
+			}
+			catch (TimeoutException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + this.Message);
+			}
+			catch (Exception ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + ex3.Message);
+			}
+			return result;
+		}
+
+		public object AS_GetParams(string ProviderName, [In][Out] ref object OwnerData)
+		{
+			object result;
+			try
+			{
+				result = this.com.AS_GetParams(ProviderName, ref OwnerData);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				result = this.com.AS_GetParams(ProviderName, ref OwnerData);
+			}
+			catch (TimeoutException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + this.Message);
+			}
+			catch (Exception ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + ex3.Message);
+			}
+			return result;
+		}
+
+		public object AS_RowRequest(string ProviderName, object Row, int RequestType, [In][Out] ref object OwnerData)
+		{
+			object result;
+			try
+			{
+				result = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				result = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+			}
+			catch (TimeoutException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + this.Message);
+			}
+			catch (Exception ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + ex3.Message);
+			}
+			return result;
+		}
+
+		public void AS_Execute(string ProviderName, string CommandText, [In][Out] ref object Params, [In][Out] ref object OwnerData)
+		{
+			try
+			{
+				// AS_Execute never reconnects. Connection errors go straight back to the caller as
+				// COMExceptions.
+				this.com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + ex4.Message);
+			}
+		}
+
+		public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+		{
+			int result;
+			try
+			{
+				// The input is stored before the call, so even a failed login is what a later
+				// reconnect will replay.
+				this.g_data_in = p_data_in;
+				object[] pDataIN = (object[])p_data_in;
+				object[] array;
+				int num = this.com.ProgramLogin(pDataIN, out array, out p_txtError);
+				p_data_out = array;
+				result = num;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				// Connection failures during login do not throw. The method returns 0 with the
+				// message in p_txtError, which is also what InicializaServer sees.
+				p_data_out = 0;
+				p_txtError = ex2.Message;
+				result = 0;
+			}
+			catch (TimeoutException ex3)
+			{
+				p_data_out = 0;
+				p_txtError = ex3.Message;
+				result = 0;
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.Message);
+			}
+			return result;
+		}
+
+		public int Generic(object pDataIN, out object pDataOUT)
+		{
+			object[] pDataIN2;
+			// DBNull is sent as { "" }; any other non-array value fails the cast before the try
+			// block.
+			if (pDataIN is DBNull)
+			{
+				pDataIN2 = new object[]
+				{
+					""
+				};
+			}
+			else
+			{
+				pDataIN2 = (object[])pDataIN;
+			}
+			int result;
+			try
+			{
+				object[] array;
+				int num = this.com.Generic(pDataIN2, out array);
+				pDataOUT = array;
+				result = num;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				// Generic does not reconnect. Both connection loss and timeout report the
+				// inactivity message.
+				throw new COMException(ex2.GetType().FullName + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + ex4.Message);
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Rebuilds the channel and logs in again with the stored data. A login result of 1 is
+		/// raised as a COMException carrying the server's error text.
+		/// </summary>
+		private void InicializaServer()
+		{
+			this.Set_Appserver(this.g_valueA, this.g_valueB);
+			// This goes through the public ProgramLogin, so a connection failure here returns 0
+			// rather than throwing and does not trigger the exception above.
+			int num = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
+			if (num == 1)
+			{
+				throw new COMException(this.g_Txterror);
+			}
+		}
+
+		public DateTime BuscarFechaServidor()
+		{
+			DateTime result;
+			try
+			{
+				result = this.com.BuscarFechaServidor();
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + "  " + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + "  " + ex4.Message);
+			}
+			return result;
+		}
+
+		public void ActualizarSalidas(string pStCodProg)
+		{
+			try
+			{
+				this.com.ActualizarSalidas(pStCodProg);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + "  " + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + "  " + ex4.Message);
+			}
+		}
+
+		public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+		{
+			try
+			{
+				object[] arrPrograma = (object[])pArrPrograma;
+				object[] array;
+				this.com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out array);
+				pDataOUT = array;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + "  " + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + "  " + ex4.Message);
+			}
+		}
+
+		public int GenerarRMT(object pDataIN)
+		{
+			int result;
+			try
+			{
+				object[] pDataIN2 = (object[])pDataIN;
+				int num = this.com.GenerarRMT(pDataIN2);
+				result = num;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + "  " + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + "  " + ex4.Message);
+			}
+			return result;
+		}
+
+		public void AsignaEmpresa(object pDataIN)
+		{
+			try
+			{
+				object[] pDataIN2 = (object[])pDataIN;
+				this.com.AsignaEmpresa(pDataIN2);
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + this.Message);
+			}
+			catch (TimeoutException ex3)
+			{
+				throw new COMException(ex3.GetType().FullName + "  " + this.Message);
+			}
+			catch (Exception ex4)
+			{
+				throw new COMException(ex4.GetType().FullName + "  " + ex4.Message);
+			}
+		}
+
+		public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+		{
+			int result;
+			try
+			{
+				// This cast sits inside the try block, so a non-array input is reported through
+				// the general Exception branch.
+				object[] pDataIN2 = (object[])pDataIN;
+				object[] array;
+				int num = this.com.EjecutarSQL(pDataIN2, out array, out pStError);
+				pDataOUT = array;
+				result = num;
+			}
+			catch (FaultException ex)
+			{
+				throw new COMException(ex.Message);
+			}
+			catch (CommunicationException)
+			{
+				this.InicializaServer();
+				// The input is cast again because the first cast's local variable is not visible
+				// in this catch block.
+				object[] pDataIN3 = (object[])pDataIN;
+				object[] array2;
+				int num2 = this.com.EjecutarSQL(pDataIN3, out array2, out pStError);
+				pDataOUT = array2;
+				result = num2;
+			}
+			catch (TimeoutException)
+			{
+				this.InicializaServer();
+				object[] pDataIN4 = (object[])pDataIN;
+				object[] array3;
+				int num3 = this.com.EjecutarSQL(pDataIN4, out array3, out pStError);
+				pDataOUT = array3;
+				result = num3;
+			}
+			catch (Exception ex2)
+			{
+				throw new COMException(ex2.GetType().FullName + "  " + ex2.Message);
+			}
+			return result;
+		}
+
+		public void Set_Appserver(string valueA, string valueB)
+		{
+			this.g_valueA = valueA;
+			this.g_valueB = valueB;
+			// The endpoint values are kept so InicializaServer can rebuild the same channel later.
+			this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+		}
+
+		private void OnChannelFaulted(object sender, EventArgs e)
+		{
+		}
+
+		public void Dispose()
+		{
+			if (this.com != null)
+			{
+				// A faulted WCF channel throws if Close is called on it, so it is aborted instead.
+				if (((IClientChannel)this.com).State == CommunicationState.Faulted)
+				{
+					((IClientChannel)this.com).Abort();
+					return;
+				}
+				((IClientChannel)this.com).Close();
+			}
+		}
+	}
+}
