@@ -1,0 +1,28 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+	/// <summary>
+	/// Builds the WCF client channel to the application server at net.tcp://{valueA}:{valueB}/,
+	/// over a NetTcpBinding without security, which carries the session the contract requires.
+	/// </summary>
+	public class ServiceWrapper<T>
+	{
+		private readonly T channel;
+
+		public ServiceWrapper(string valueA, string valueB)
+		{
+			NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
+			EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/");
+			this.channel = new ChannelFactory<T>(binding, address).CreateChannel();
+		}
+
+		public T Channel
+		{
+			get
+			{
+				return this.channel;
+			}
+		}
+	}
+}
