@@ -19,8 +19,8 @@ namespace KNmRfoceBD
 	public class KNmRfoce : IKNmRfoce, IAppServer, IDisposable
 	{
 		/// <summary>
-		/// This field is replaced on every Set_Appserver and on every reconnect, and the old
-		/// channel is not closed here.
+		/// This field is replaced on every Set_Appserver and on every reconnect, and Set_Appserver
+		/// aborts the old channel first.
 		/// </summary>
 		private IAppServerService com;
 
@@ -599,6 +599,11 @@ namespace KNmRfoceBD
 			this.g_valueA = valueA;
 			this.g_valueB = valueB;
 			// The endpoint values are kept so InicializaServer can rebuild the same channel later.
+			// The old channel is aborted, not closed, as a dropped one can't be closed.
+			if (this.com != null)
+			{
+				((IClientChannel)this.com).Abort();
+			}
 			this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
 		}
 
