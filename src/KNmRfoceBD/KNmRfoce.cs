@@ -340,17 +340,17 @@ namespace KNmRfoceBD
 			}
 			catch (CommunicationException ex2)
 			{
-				// Connection failures during login do not throw. The method returns 0 with the
-				// message in p_txtError, which is also what InicializaServer sees.
+				// Connection failures during login do not throw. The method returns 1, a failed
+				// login, with the message in p_txtError, which is also what InicializaServer sees.
 				p_data_out = 0;
 				p_txtError = ex2.Message;
-				result = 0;
+				result = 1;
 			}
 			catch (TimeoutException ex3)
 			{
 				p_data_out = 0;
 				p_txtError = ex3.Message;
-				result = 0;
+				result = 1;
 			}
 			catch (Exception ex4)
 			{
@@ -411,8 +411,8 @@ namespace KNmRfoceBD
 		private void InicializaServer()
 		{
 			this.Set_Appserver(this.g_valueA, this.g_valueB);
-			// This goes through the public ProgramLogin, so a connection failure here returns 0
-			// rather than throwing and does not trigger the exception above.
+			// This goes through the public ProgramLogin, so a connection failure here returns 1
+			// rather than throwing and is raised below with its message.
 			int num = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
 			if (num == 1)
 			{

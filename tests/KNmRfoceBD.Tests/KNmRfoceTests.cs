@@ -178,14 +178,14 @@ namespace KNmRfoceBD.Tests
 		}
 
 		[Fact]
-		public void ProgramLogin_SinServidorDevuelveCeroConElMensaje()
+		public void ProgramLogin_SinServidorDevuelveUnoConElMensaje()
 		{
 			Servidor propio = new Servidor();
 			KNmRfoce cliente = propio.Conectar();
 			propio.Dispose();
 			object datos;
 			string error;
-			Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana", "secreta" }, out datos, out error));
+			Assert.Equal(1, cliente.ProgramLogin(new object[] { "ana", "secreta" }, out datos, out error));
 			Assert.False(string.IsNullOrEmpty(error));
 		}
 	}
