@@ -11,7 +11,7 @@ namespace KNmRfoceBD
 		/// Must be called before any other member, because it creates the channel that every other
 		/// member uses.
 		/// </summary>
-		void Set_Appserver(string valueA, string valueB);
+		void Set_Appserver(string servidor, string puerto);
 
 		/// <summary>
 		/// Its input is remembered and replayed on automatic reconnects.

@@ -34,9 +34,9 @@ namespace KNmRfoceBD
 
 		private string g_Txterror;
 
-		private string g_valueA;
+		private string g_servidor;
 
-		private string g_valueB;
+		private string g_puerto;
 
 		/// <summary>
 		/// Text shown to the user when an inactivity timeout or lost connection ends a call that is
@@ -410,7 +410,7 @@ namespace KNmRfoceBD
 		/// </summary>
 		private void InicializaServer()
 		{
-			this.Set_Appserver(this.g_valueA, this.g_valueB);
+			this.Set_Appserver(this.g_servidor, this.g_puerto);
 			// This goes through the public ProgramLogin, so a connection failure here returns 1
 			// rather than throwing and is raised below with its message.
 			int num = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
@@ -594,17 +594,17 @@ namespace KNmRfoceBD
 			return result;
 		}
 
-		public void Set_Appserver(string valueA, string valueB)
+		public void Set_Appserver(string servidor, string puerto)
 		{
-			this.g_valueA = valueA;
-			this.g_valueB = valueB;
+			this.g_servidor = servidor;
+			this.g_puerto = puerto;
 			// The endpoint values are kept so InicializaServer can rebuild the same channel later.
 			// The old channel is aborted, not closed, as a dropped one can't be closed.
 			if (this.com != null)
 			{
 				((IClientChannel)this.com).Abort();
 			}
-			this.com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+			this.com = new ServiceWrapper<IAppServerService>(servidor, puerto).Channel;
 		}
 
 		private void OnChannelFaulted(object sender, EventArgs e)
