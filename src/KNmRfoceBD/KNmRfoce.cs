@@ -77,30 +77,30 @@ namespace KNmRfoceBD
 				// called first. The call is then retried exactly once; a second failure escapes
 				// this catch block unwrapped.
 				this.InicializaServer();
-				object obj2 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				object result;
-				if (obj2 == null)
+				if (obj == null)
 				{
 					result = DBNull.Value;
 				}
 				else
 				{
-					result = obj2;
+					result = obj;
 				}
 				return result;
 			}
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				object obj3 = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+				object obj = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				object result;
-				if (obj3 == null)
+				if (obj == null)
 				{
 					result = DBNull.Value;
 				}
 				else
 				{
-					result = obj3;
+					result = obj;
 				}
 				return result;
 			}
@@ -139,11 +139,10 @@ namespace KNmRfoceBD
 			object result;
 			try
 			{
-				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
 				// Params is cleared once the call returns, so the caller never gets the array back
 				// through this argument.
 				Params = "";
-				result = result2;
 			}
 			catch (FaultException ex)
 			{
@@ -152,16 +151,14 @@ namespace KNmRfoceBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
 				Params = "";
-				result = result2;
 			}
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				object result2 = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
 				Params = "";
-				result = result2;
 			}
 			catch (Exception ex2)
 			{
@@ -328,11 +325,9 @@ namespace KNmRfoceBD
 				// The input is stored before the call, so even a failed login is what a later
 				// reconnect will replay.
 				this.g_data_in = p_data_in;
-				object[] pDataIN = (object[])p_data_in;
 				object[] array;
-				int num = this.com.ProgramLogin(pDataIN, out array, out p_txtError);
+				result = this.com.ProgramLogin((object[])p_data_in, out array, out p_txtError);
 				p_data_out = array;
-				result = num;
 			}
 			catch (FaultException ex)
 			{
@@ -379,9 +374,8 @@ namespace KNmRfoceBD
 			try
 			{
 				object[] array;
-				int num = this.com.Generic(pDataIN2, out array);
+				result = this.com.Generic(pDataIN2, out array);
 				pDataOUT = array;
-				result = num;
 			}
 			catch (FaultException ex)
 			{
@@ -474,9 +468,8 @@ namespace KNmRfoceBD
 		{
 			try
 			{
-				object[] arrPrograma = (object[])pArrPrograma;
 				object[] array;
-				this.com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out array);
+				this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out array);
 				pDataOUT = array;
 			}
 			catch (FaultException ex)
@@ -502,9 +495,7 @@ namespace KNmRfoceBD
 			int result;
 			try
 			{
-				object[] pDataIN2 = (object[])pDataIN;
-				int num = this.com.GenerarRMT(pDataIN2);
-				result = num;
+				result = this.com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -529,8 +520,7 @@ namespace KNmRfoceBD
 		{
 			try
 			{
-				object[] pDataIN2 = (object[])pDataIN;
-				this.com.AsignaEmpresa(pDataIN2);
+				this.com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -557,11 +547,9 @@ namespace KNmRfoceBD
 			{
 				// This cast sits inside the try block, so a non-array input is reported through
 				// the general Exception branch.
-				object[] pDataIN2 = (object[])pDataIN;
 				object[] array;
-				int num = this.com.EjecutarSQL(pDataIN2, out array, out pStError);
+				result = this.com.EjecutarSQL((object[])pDataIN, out array, out pStError);
 				pDataOUT = array;
-				result = num;
 			}
 			catch (FaultException ex)
 			{
@@ -570,22 +558,16 @@ namespace KNmRfoceBD
 			catch (CommunicationException)
 			{
 				this.InicializaServer();
-				// The input is cast again because the first cast's local variable is not visible
-				// in this catch block.
-				object[] pDataIN3 = (object[])pDataIN;
-				object[] array2;
-				int num2 = this.com.EjecutarSQL(pDataIN3, out array2, out pStError);
-				pDataOUT = array2;
-				result = num2;
+				object[] array;
+				result = this.com.EjecutarSQL((object[])pDataIN, out array, out pStError);
+				pDataOUT = array;
 			}
 			catch (TimeoutException)
 			{
 				this.InicializaServer();
-				object[] pDataIN4 = (object[])pDataIN;
-				object[] array3;
-				int num3 = this.com.EjecutarSQL(pDataIN4, out array3, out pStError);
-				pDataOUT = array3;
-				result = num3;
+				object[] array;
+				result = this.com.EjecutarSQL((object[])pDataIN, out array, out pStError);
+				pDataOUT = array;
 			}
 			catch (Exception ex2)
 			{
