@@ -125,7 +125,7 @@ namespace KNmRfoceBD
 			}
 			object[] array;
 			// The service needs an object array. A single value, for example 5, is sent as { 5 }.
-			if (Params is object[] && !(Params is DBNull))
+			if (Params is object[])
 			{
 				array = (object[])Params;
 			}
