@@ -356,25 +356,25 @@ namespace KNmRfoceBD
 
 		public int Generic(object pDataIN, out object pDataOUT)
 		{
-			object[] pDataIN2;
+			object[] arrDataIN;
 			// DBNull is sent as { "" }; any other non-array value fails the cast before the try
 			// block.
 			if (pDataIN is DBNull)
 			{
-				pDataIN2 = new object[]
+				arrDataIN = new object[]
 				{
 					""
 				};
 			}
 			else
 			{
-				pDataIN2 = (object[])pDataIN;
+				arrDataIN = (object[])pDataIN;
 			}
 			int result;
 			try
 			{
 				object[] array;
-				result = this.com.Generic(pDataIN2, out array);
+				result = this.com.Generic(arrDataIN, out array);
 				pDataOUT = array;
 			}
 			catch (FaultException ex)
